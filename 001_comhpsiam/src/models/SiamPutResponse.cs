@@ -1,0 +1,185 @@
+using System.Collections.Generic;
+using com.hp.siam.logging;
+using com.hp.siam.core;
+using System.Text;
+using System;
+
+namespace com.hp.siam.models
+{
+    /// <summary>
+    /// Holds the per-item results of a put request and renders them as a signed put_response
+    /// document.
+    /// </summary>
+    public class SiamPutResponse : SiamDirective
+    {
+        /// <summary>
+        /// Starts with an empty list. An instance made with the plain constructor has a null list,
+        /// and toXml then reports FailedParserError.
+        /// </summary>
+        public static SiamPutResponse New()
+        {
+            SiamPutResponse put_response = new SiamPutResponse();
+            put_response.responses = new List<SiamPutItemResponse>();
+            return put_response;
+        }
+
+        public List<SiamPutItemResponse> responses { get; set; }
+
+        #region Equals
+        /// <summary>
+        /// Two responses are equal only when they share the same responses list instance; separate
+        /// lists with equal items compare unequal.
+        /// </summary>
+        public override bool Equals(SiamDirective other)
+        {
+            // If parameter is null, return false.
+            var rhs = other as SiamPutResponse;
+            if ((object)rhs == null)
+            {
+                return false;
+            }
+            if (Object.ReferenceEquals(rhs.responses, this.responses))
+            {
+                return true;
+            }
+
+            return false;
+        }
+
+        public override bool Equals(object obj)
+        {
+            return Equals(obj as SiamPutResponse);
+        }
+
+        #endregion
+
+        #region HashCode
+        // <summary>
+        // Return the HashCode of the object.
+        // When two SiamPutResponse objects are equal, this function must return
+        // the same value for both.
+        // </summary>
+        public override int GetHashCode()
+        {
+            // Uses the list's own hash, which matches the identity rule in Equals.
+            int hash = 17;
+            hash = hash * 23 + this.responses.GetHashCode();
+            return hash;
+        }
+        #endregion
+
+        #region Operator !=
+        // <summary>
+        // Implementation of the '!=' operator of the class.
+        // </summary>
+        // <param name="a">Left hand side object of the '!=' operator.</param>
+        // <param name="b">Right hand side object of the '!=' operator.</param>
+        // <returns>True when the two objects are NOT equals otherwise false.</returns>
+        public static bool operator !=(SiamPutResponse a, SiamPutResponse b)
+        {
+            // Delegates to == so the null handling lives in one place.
+            return !(a == b);
+        }
+        #endregion
+
+        #region Operator ==
+        // <summary>
+        // Implementation of the '==' operator of the class.
+        // </summary>
+        // <param name="a">Left hand side object of the '==' operator.</param>
+        // <param name="b">Right hand side object of the '==' operator.</param>
+        // <returns>True when the two object are equals otherwise false.</returns>
+        public static bool operator ==(SiamPutResponse a, SiamPutResponse b)
+        {
+            // If both are null, or both are same instance, return true.
+            if (System.Object.ReferenceEquals(a, b))
+            {
+                return true;
+            }
+
+            // If one is null, but not both, return false.
+            if (((object)a == null) || ((object)b == null))
+            {
+                return false;
+            }
+
+            return a.Equals(b);
+        }
+        #endregion
+
+        /// <summary>
+        /// Returns the subcode_info attribute with its trailing space, or nothing when the info is
+        /// null or empty.
+        /// </summary>
+        private string makeSubcodeInfoString(SiamPutItemResponse r)
+        {
+            if (string.IsNullOrEmpty(r.SubcodeInfo))
+            {
+                return "";
+            }
+            else
+            {
+                return string.Format("subcode_info=\"{0}\" ", r.SubcodeInfo);
+            }
+        }
+
+        /// <summary>
+        /// Subcode is an int?, so only null is left out; zero is still written as subcode="0".
+        /// </summary>
+        private string makeSubcodeString(SiamPutItemResponse r)
+        {
+            if (r.Subcode == null)
+            {
+                return "";
+            }
+            else
+            {
+                return string.Format("subcode=\"{0}\" ", r.Subcode);
+            }
+        }
+
+        /// <summary>
+        /// Builds the values block, signs it and wraps it in a put_response document that carries
+        /// the given disposition. Any exception gives FailedParserError with response null.
+        /// Otherwise the result is always Success, whatever disposition was passed in.
+        /// </summary>
+        public DocumentDispositionCode toXml(DocumentDispositionCode disposition, out string response)
+        {
+            try
+            {
+                var sb = new StringBuilder();
+
+                sb.Append("<si:values>\n");
+                foreach (var value in responses)
+                {
+
+                    // Put results are self-closing elements: attributes only, no value text.
+                    sb.Append(
+                        "<si:put_response_value " +
+                        " name=\"" + value.Name + "\"" +
+                        " code=\"" + value.Code + "\"" +
+                        " info=\"" + value.Info + "\" " +
+                        makeSubcodeString(value) +
+                        makeSubcodeInfoString(value) +
+                        (value.InterpretAs == null ? "" : "interpretAs=\"" + value.InterpretAs + "\" ") +
+                        "/>\n");
+                }
+                sb.Append("</si:values>");
+
+                // Trim changes nothing because the block starts with '<' and ends with '>', so the
+                // signed text matches the embedded text.
+                string signature = sign(sb.ToString().Trim());
+
+                response = makeXmlResponseDocument("put_response", signature, disposition, sb.ToString());
+                return DocumentDispositionCode.Success;
+            }
+            catch (Exception e)
+            {
+                logger.warning("Failed to convert PutResponse to XML: " + e.Message);
+                response = null;
+                return DocumentDispositionCode.FailedParserError;
+            }
+        }
+
+    }
+}
