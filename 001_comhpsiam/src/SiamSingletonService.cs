@@ -170,7 +170,7 @@ namespace com.hp.siam
 
             xmlResponse = "";
 
-            Logger.Instance.verbose("Received GET document: ", xmlDocument);
+            Logger.Instance.verbose("Received GET document: {0}", xmlDocument);
 
             DocumentDispositionCode status = parser.DecodeRequestDirectives(xmlDocument, out allDirectives, out verboseMode, SiamRequestDirectiveType.Get);
                 
@@ -202,7 +202,7 @@ namespace com.hp.siam
                     }
                     catch (Exception ex)
                     {
-                        logger.error("Vendor PUT handler caused exception: " + ex.Message);
+                        logger.error("Vendor GET handler caused exception: " + ex.Message);
                     }
                 }
                 else
@@ -251,7 +251,7 @@ namespace com.hp.siam
 
             xmlResponse = "";
 
-            logger.verbose("Received PUT document: ", xmlDocument);
+            logger.verbose("Received PUT document: {0}", xmlDocument);
 
             DocumentDispositionCode status = parser.DecodeRequestDirectives(xmlDocument, out allDirectives, out verboseMode, SiamRequestDirectiveType.Put);
                 
@@ -319,7 +319,7 @@ namespace com.hp.siam
 
             xmlResponse = "";
 
-            logger.verbose("Received EXEC document: ", xmlDocument);
+            logger.verbose("Received EXEC document: {0}", xmlDocument);
 
             DocumentDispositionCode status = parser.DecodeRequestDirectives(xmlDocument, out allDirectives, out verboseMode, SiamRequestDirectiveType.Exec);
                 
@@ -493,6 +493,8 @@ namespace com.hp.siam
             logger.tracein("Entering set-machine-group-policy");
 
             var methodItemOut = new SiamExecResponseMethodItem();
+
+            methodItemOut.Method = cmd.Method;
 
             // Copied to a local so a handler removed between the null check and the call cannot
             // cause a null invocation.

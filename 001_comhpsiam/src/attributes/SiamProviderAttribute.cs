@@ -64,11 +64,10 @@ namespace com.hp.siam.attributes
         /// <param name="ID">ID of the provider</param>
         /// <param name="Publisher">Publisher of the provider, or &lt;unknown&gt;</param>
         /// <param name="SupportsRollback">Whether the provider supports rollback when it fails</param>
-        public SiamProviderAttribute(string CorrelationID = null, string Version = null, string ID = null, string Description = _ndt, string Publisher = _ndt, bool SupportsRollback = false)
+        public SiamProviderAttribute(string CorrelationID = _ndt, string Version = _ndt, string ID = _ndt, string Description = _ndt, string Publisher = _ndt, bool SupportsRollback = false)
         {
-            // CorrelationID, Version and ID default to null while Description and Publisher
-            // default to the NotSet text, so a null check only finds unset values on the first
-            // three.
+            // Every text defaults to NotSet, which is how SiamSingletonService finds a missing
+            // CorrelationID, Version or ID.
             _version = Version;
             _description = Description;
             _publisher = Publisher;
