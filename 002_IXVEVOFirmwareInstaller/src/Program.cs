@@ -98,7 +98,7 @@ namespace IXVEVO.FirmwareInstaller
             // parsable GUID nothing is changed.
             if (!Guid.TryParse(hpfiConfig.UpgradeCode, out upgradeCode))
             {
-                Console.WriteLine("{0} was not found", msi32Path);
+                Console.WriteLine("Upgrade code {0} in HPFIConfig.xml is not a GUID", hpfiConfig.UpgradeCode);
                 return;
             }
             // The upgrade code is stored in the same braced upper-case form as the generated
