@@ -94,7 +94,7 @@ namespace com.hp.siam.Tests
             {
                 request = e.Request;
                 e.Response = SiamGetResponse.New();
-                foreach (SiamGet get in e.Request) e.Response.responses.Add(new SiamGetItemResponse() { Name = get.Name, Value = "v-" + get.Name });
+                foreach (SiamGet get in e.Request) e.Response.responses.Add(new SiamGetItemResponse() { Name = get.Name, Value = "v-" + get.Name + " & <v>", Info = "\"" + get.Name + "\"" });
             };
 
             int rc = TestAdapter.Get(Doc("get", Values("<si:value name='Color' maxLength='16'/>", "<si:value name='@Version'/>", "<si:value name='@id'/>", "<si:value name='@nothing'/>")), out response);
@@ -105,7 +105,8 @@ namespace com.hp.siam.Tests
             var items = Items(response);
             Assert.Equal(new[] { "Color", "@Version", "@id", "@nothing" }, items.Select(i => i.GetAttribute("name")));
             Assert.Equal(new[] { "0", "0", "0", "1" }, items.Select(i => i.GetAttribute("code")));
-            Assert.Equal(new[] { "v-Color", "2.1", "SW_I20_TestCorrelator_Adapter", "" }, items.Select(i => i.InnerText));
+            Assert.Equal(new[] { "v-Color & <v>", "2.1", "SW_I20_TestCorrelator_Adapter", "" }, items.Select(i => i.InnerText));
+            Assert.Equal("\"Color\"", items[0].GetAttribute("info"));
         }
 
         [Fact]
@@ -119,15 +120,15 @@ namespace com.hp.siam.Tests
                 foreach (SiamPut put in e.Request) e.Response.responses.Add(new SiamPutItemResponse() { Name = put.Name, Info = "stored " + put.Value });
             };
 
-            int rc = TestAdapter.Put(Doc("put", Values("<si:value name='Color' interpretAs='string'>blue</si:value>", "<si:value name='Size' withPassword='own'>large</si:value>", "<si:value name='@Version'>9</si:value>"), " withPassword='doc'"), out response);
+            int rc = TestAdapter.Put(Doc("put", Values("<si:value name='Color' interpretAs='string'>blue &amp; &lt;green&gt;</si:value>", "<si:value name='Size' withPassword='own'>large</si:value>", "<si:value name='@Version'>9</si:value>"), " withPassword='doc'"), out response);
 
             Assert.Equal(0, rc);
-            Assert.Equal(new[] { "Color=blue", "Size=large" }, request.Select(p => p.Name + "=" + p.Value));
+            Assert.Equal(new[] { "Color=blue & <green>", "Size=large" }, request.Select(p => p.Name + "=" + p.Value));
             Assert.Equal("string", request[0].InterpretAs);
             Assert.Equal(new[] { "doc", "own" }, request.Select(p => p.Password));
             var items = Items(response);
             Assert.Equal(new[] { "Color", "Size", "@Version" }, items.Select(i => i.GetAttribute("name")));
-            Assert.Equal(new[] { "stored blue", "stored large", "" }, items.Select(i => i.GetAttribute("info")));
+            Assert.Equal(new[] { "stored blue & <green>", "stored large", "" }, items.Select(i => i.GetAttribute("info")));
             Assert.Equal("1", items[2].GetAttribute("code"));
         }
 
@@ -142,31 +143,33 @@ namespace com.hp.siam.Tests
             {
                 vendor = e.Request.Cast<SiamExec>().ToList();
                 e.Response = SiamExecResponse.New();
-                foreach (SiamExec exec in vendor) e.Response.responses.Add(new SiamExecResponseMethodItem() { Method = exec.Method, Info = exec.Parameters[0].Value });
+                foreach (SiamExec exec in vendor) e.Response.responses.Add(new SiamExecResponseMethodItem() { Method = exec.Method, Info = exec.Parameters[0].Value, Parameters = exec.Parameters });
             };
             SiamSingletonService.OnPutMethodCalled += (s, e) => policyPuts = e.Request;
             SiamSingletonService.OnEnterManagedMode += (s, e) => toggles.Add(e);
             SiamSingletonService.OnExitManagedMode += (s, e) => toggles.Add(e);
+            SetState(8);
 
-            int rc = TestAdapter.Exec(Doc("exec", "<si:methods>" + Method("Restart", "delay", "5") + Method("@enter-managed-mode", "@put", policy) + Method("@set-machine-group-policy", "@put", policy) + Method("@reboot") + "</si:methods>"), out response);
+            int rc = TestAdapter.Exec(Doc("exec", "<si:methods>" + Method("Restart", "delay", "5 & <now>") + Method("@enter-managed-mode", "@put", policy) + Method("@set-machine-group-policy", "@put", policy) + Method("@reboot") + "</si:methods>"), out response);
 
             Assert.Equal(0, rc);
             Assert.Equal(new[] { "Restart" }, vendor.Select(m => m.Method));
             var items = Items(response);
             Assert.Equal(new[] { "Restart", "@enter-managed-mode", "@set-machine-group-policy", "@reboot" }, items.Select(i => i.GetAttribute("name")));
             Assert.Equal(new[] { "0", "0", "0", "1" }, items.Select(i => i.GetAttribute("code")));
-            Assert.Equal("5", items[0].GetAttribute("info"));
+            Assert.Equal("5 & <now>", items[0].GetAttribute("info"));
+            Assert.Equal("5 & <now>", items[0].InnerText.Trim());
             Assert.True(toggles.Single().IsManaged);
             Assert.Equal(new[] { "Shape=round", "Size=large" }, toggles[0].Policy.Cast<SiamPut>().Select(p => p.Name + "=" + p.Value));
             Assert.Equal(new[] { "Shape", "Size" }, policyPuts.Cast<SiamPut>().Select(p => p.Name));
-            Assert.Equal(1, adapter.State);
+            Assert.Equal(9, adapter.State);
             Assert.True(adapter.IsManaged);
 
             Assert.Equal(0, TestAdapter.Exec(Doc("exec", "<si:methods>" + Method("@exit-managed-mode", "@put", policy) + "</si:methods>"), out response));
 
             Assert.False(toggles[1].IsManaged);
             Assert.Equal(2, toggles[1].Policy.Count);
-            Assert.Equal(0, adapter.State);
+            Assert.Equal(8, adapter.State);
             Assert.False(adapter.IsManaged);
         }
 
@@ -204,6 +207,32 @@ namespace com.hp.siam.Tests
             // A value that is no DWORD is a read failure, which reads as 0.
             SetState("managed");
             Assert.Equal(0, adapter.State);
+        }
+
+        static SiamDirective Directive(string xml, SiamRequestDirectiveType type)
+        {
+            var doc = new XmlDocument();
+            doc.LoadXml(xml.Replace("<si:value", "<si:value xmlns:si='" + Constants.SIAM_NAMESPACE + "'").Replace("<si:method", "<si:method xmlns:si='" + Constants.SIAM_NAMESPACE + "'"));
+            var ns = new XmlNamespaceManager(doc.NameTable);
+            ns.AddNamespace("si", Constants.SIAM_NAMESPACE);
+            return SiamDirective.Create(doc.DocumentElement, type, ns);
+        }
+
+        [Fact]
+        public void ModelsCompareByContentAndAreUnequalToNullAndOtherTypes()
+        {
+            var get = (SiamGet)Directive("<si:value name='Color'/>", SiamRequestDirectiveType.Get);
+            var exec = (SiamExec)Directive(Method("Restart", "delay", "5").Replace("</si:params>", "<si:param name='now'>1</si:param></si:params>"), SiamRequestDirectiveType.Exec);
+            var reordered = (SiamExec)Directive(Method("Restart", "now", "1").Replace("</si:params>", "<si:param name='delay'>5</si:param></si:params>"), SiamRequestDirectiveType.Exec);
+
+            Assert.Equal(exec, reordered);
+            Assert.Equal(exec.Parameters.GetHashCode(), reordered.Parameters.GetHashCode());
+            Assert.False(get.Equals((object)null));
+            Assert.False(get.Equals(exec));
+            Assert.False(exec.Equals(get));
+            Assert.False(exec.Equals((object)null));
+            Assert.False(SiamExecResponse.New().Equals(get));
+            Assert.False(new SiamPutItemResponse().Equals(null));
         }
 
         [Fact]

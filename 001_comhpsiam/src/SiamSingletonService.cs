@@ -529,14 +529,15 @@ namespace com.hp.siam
         }
 
         /// <summary>
-        /// Sets the Managed registry value before calling any handler. The mode therefore changes
-        /// even when no handler is hooked or the handler throws, and later State reads see the new
-        /// value.
+        /// Sets or clears the Managed bit of the registry value, keeping the disabled-interface
+        /// bits, before calling any handler. The mode therefore changes even when no handler is
+        /// hooked or the handler throws, and later State reads see the new value.
         /// </summary>
         private static SiamExecResponseMethodItem toggleManagedMode(SiamExec cmd, bool on, DocumentParser parser)
         {
             string key = string.Format("SOFTWARE\\HP\\SIAM\\SCCM\\{0}", _attributes.CorrelationID);
-            Helpers.setRegistryValue(key, "Managed", on);
+            int state = Helpers.getRegistryValue(key, "Managed", 0);
+            Helpers.setRegistryValue(key, "Managed", on ? state | (int)FunctionalState.Managed : state & ~(int)FunctionalState.Managed);
 
             var methodItemOut = new SiamExecResponseMethodItem();
 

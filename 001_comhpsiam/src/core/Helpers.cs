@@ -23,13 +23,13 @@ namespace com.hp.siam.core
         }
 
         /// <summary>
-        /// Writes the flag as DWORD 1 or 0 under HKLM\key, creating the key.
+        /// Writes a DWORD under HKLM\key, creating the key.
         /// </summary>
-        public static void setRegistryValue(string key, string name, bool value)
+        public static void setRegistryValue(string key, string name, int value)
         {
             using (RegistryKey k = Registry.LocalMachine.CreateSubKey(key))
             {
-                k.SetValue(name, value ? 1 : 0, RegistryValueKind.DWord);
+                k.SetValue(name, value, RegistryValueKind.DWord);
             }
         }
 

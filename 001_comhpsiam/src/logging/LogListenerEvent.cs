@@ -104,7 +104,7 @@ namespace com.hp.siam.logging
         {
             try
             {
-                RegistryKey keyPolicySubkey = Registry.LocalMachine.OpenSubKey("Software\\Policies\\HP\\" + sPolicySubkeyName);
+                using (RegistryKey keyPolicySubkey = Registry.LocalMachine.OpenSubKey("Software\\Policies\\HP\\" + sPolicySubkeyName))
                 if (keyPolicySubkey != null)
                 {
                     Object oLogLevelValue = null;

@@ -70,7 +70,7 @@ namespace com.hp.siam.logging
                 {
                     // Path is just a file name so log it to the logfile directory
                     sLogDirPath = Environment.ExpandEnvironmentVariables("%appdata%\\hpqlog");
-                    m_sLogFilePath = sLogDirPath + "\\" + sLogFileName;
+                    m_sLogFilePath = sLogDirPath + "\\" + m_sLogFilePath;
                 }
 
                 // Make sure the logging directory path exists
@@ -216,7 +216,7 @@ namespace com.hp.siam.logging
             const int iDefaultMaxFileSize = 10240;
             try
             {
-                RegistryKey keyPolicySubkey = Registry.LocalMachine.OpenSubKey("Software\\Policies\\HP\\" + this.m_sPolicySubkeyName);
+                using (RegistryKey keyPolicySubkey = Registry.LocalMachine.OpenSubKey("Software\\Policies\\HP\\" + this.m_sPolicySubkeyName))
                 if (keyPolicySubkey != null)
                 {
                     Object oLogFileSizeValue = null;

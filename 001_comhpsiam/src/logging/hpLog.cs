@@ -81,8 +81,9 @@ namespace com.hp.siam.logging
                 // Get stack method information
                 var stackTrace = new StackTrace();
                 // This relies on the call path being exactly caller → public level method →
-                // WriteLine. An extra helper frame in between would log the wrong method.
-                var stackFrame = stackTrace.GetFrame(m_nStackLevel);
+                // WriteLine. An extra helper frame in between would log the wrong method. A level
+                // past the end of the stack takes its outermost frame.
+                var stackFrame = stackTrace.GetFrame(Math.Min(m_nStackLevel, stackTrace.FrameCount - 1));
                 var methodBase = stackFrame.GetMethod();
                 caller = (methodBase.ReflectedType.Name != null ? methodBase.ReflectedType.Name : string.Empty) + "::" + methodBase.Name;
                 // The assembly name is added only for callers outside the entry assembly.

@@ -17,7 +17,7 @@ namespace com.hp.siam.models
         public override bool Equals(SiamDirective other)
         {
             var o = other as SiamExec;
-            return Method == o.Method && Parameters == o.Parameters;
+            return (object)o != null && Method == o.Method && Parameters == o.Parameters;
         }
 
         public override bool Equals(object other)

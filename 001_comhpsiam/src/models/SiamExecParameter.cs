@@ -13,7 +13,7 @@ namespace com.hp.siam.models
         /// </summary>
         public bool Equals(SiamExecParameter other)
         {
-            return (Name == other.Name && InterpretAs == other.InterpretAs && other.Value == Value);
+            return ((object)other != null && Name == other.Name && InterpretAs == other.InterpretAs && other.Value == Value);
         }
 
         public override bool Equals(object other)
@@ -26,7 +26,7 @@ namespace com.hp.siam.models
             int hash = 17;
 
             hash = hash * 23 + Name.GetHashCode();
-            hash = hash * 23 + Value.GetHashCode();
+            hash = hash * 23 + (Value != null ? Value.GetHashCode() : 0);
 
             // A null InterpretAs is skipped in the hash, in keeping with two nulls comparing equal
             // in Equals.

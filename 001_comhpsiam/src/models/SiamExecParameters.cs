@@ -12,9 +12,9 @@ namespace com.hp.siam.models
         /// </summary>
         public bool Equals(SiamExecParameters other)
         {
-            if (Count == other.Count)
+            if ((object)other != null && Count == other.Count)
             {
-                return (!other.Except(this).Any());
+                return (!other.Except(this).Any() && !this.Except(other).Any());
             }
 
             return false;
@@ -29,7 +29,8 @@ namespace com.hp.siam.models
         {
             int hash = 17;
 
-            foreach (SiamExecParameter p in this) hash = hash * 23 + p.GetHashCode();
+            // Summed over distinct items, so order and repeats leave it unchanged, as in Equals.
+            foreach (SiamExecParameter p in this.Distinct()) hash += p.GetHashCode();
 
             return hash;
         }

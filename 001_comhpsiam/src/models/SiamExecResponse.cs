@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Text;
 using System;
+using System.Security;
 
 namespace com.hp.siam.models
 {
@@ -25,7 +26,7 @@ namespace com.hp.siam.models
         private string makeSubcodeInfoString(SiamExecResponseMethodItem r)
         {
             if (string.IsNullOrEmpty(r.SubcodeInfo)) return "";
-            else return string.Format(" subcode_info=\"{0}\" ", r.SubcodeInfo);
+            else return string.Format(" subcode_info=\"{0}\" ", SecurityElement.Escape(r.SubcodeInfo));
         }
 
         private string makeSubcodeString(SiamExecResponseMethodItem r)
@@ -49,8 +50,8 @@ namespace com.hp.siam.models
 
                 foreach (var method in responses)
                 {
-                    sb.Append("<si:method name=\"" + method.Method + "\" " +
-                        "code=\"" + method.Code + "\" " + "info=\"" + method.Info + "\" " + makeSubcodeString(method) + makeSubcodeInfoString(method) + "> \n");
+                    sb.Append("<si:method name=\"" + SecurityElement.Escape(method.Method) + "\" " +
+                        "code=\"" + method.Code + "\" " + "info=\"" + SecurityElement.Escape(method.Info) + "\" " + makeSubcodeString(method) + makeSubcodeInfoString(method) + "> \n");
 
                     // The params block is written only when Parameters is set. An empty list still
                     // gives an empty block.
@@ -60,11 +61,11 @@ namespace com.hp.siam.models
 
                         foreach (var p in method.Parameters)
                         {
-                            sb.Append("<si:param name=\"" + p.Name + "\"");
-                            if (p.InterpretAs != null) sb.Append(" interpretAs=\"" + p.InterpretAs + "\"");
+                            sb.Append("<si:param name=\"" + SecurityElement.Escape(p.Name) + "\"");
+                            if (p.InterpretAs != null) sb.Append(" interpretAs=\"" + SecurityElement.Escape(p.InterpretAs) + "\"");
                             sb.Append(">");
 
-                            sb.Append(p.Value);
+                            sb.Append(SecurityElement.Escape(p.Value));
 
                             sb.Append("</si:param>\n");
                         }
@@ -97,7 +98,7 @@ namespace com.hp.siam.models
             var o = other as SiamExecResponse;
             // List == is reference equality, so separately built responses holding equal items are
             // not equal.
-            return o.responses == this.responses;
+            return (object)o != null && o.responses == this.responses;
         }
 
         public override bool Equals(object obj)

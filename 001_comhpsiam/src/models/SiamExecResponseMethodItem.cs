@@ -20,7 +20,7 @@ namespace com.hp.siam.models
         public bool Equals(SiamExecResponseMethodItem other)
         {
             // Parameters is a plain List, so == here compares references, not content.
-            return (Method == other.Method && Parameters == other.Parameters && Code == other.Code && Info == other.Info);
+            return ((object)other != null && Method == other.Method && Parameters == other.Parameters && Code == other.Code && Info == other.Info);
         }
 
         public override bool Equals(object obj)

@@ -16,7 +16,7 @@ namespace com.hp.siam.models
             var o = other as SiamGet;
             // Password is left out of equality and the hash, so two gets that differ only in
             // password are equal.
-            return Name == o.Name && MaxValueLength == o.MaxValueLength;
+            return (object)o != null && Name == o.Name && MaxValueLength == o.MaxValueLength;
         }
 
         public override bool Equals(object obj)

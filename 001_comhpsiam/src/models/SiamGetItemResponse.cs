@@ -19,7 +19,7 @@ namespace com.hp.siam.models
 
         public bool Equals(SiamGetItemResponse other)
         {
-            return (Name == other.Name && Code == other.Code && Info == other.Info && InterpretAs == other.InterpretAs && Value == other.Value);
+            return ((object)other != null && Name == other.Name && Code == other.Code && Info == other.Info && InterpretAs == other.InterpretAs && Value == other.Value);
         }
 
         public override bool Equals(object obj)
@@ -37,7 +37,7 @@ namespace com.hp.siam.models
             // comparing equal.
             if (Info != null) hash = hash * 23 + Info.GetHashCode();
             if (InterpretAs != null) hash = hash * 23 + InterpretAs.GetHashCode();
-            hash = hash * 23 + Value.GetHashCode();
+            hash = hash * 23 + (Value != null ? Value.GetHashCode() : 0);
 
             return hash;
         }

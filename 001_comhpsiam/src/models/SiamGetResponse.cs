@@ -3,6 +3,7 @@ using com.hp.siam.logging;
 using com.hp.siam.core;
 using System.Text;
 using System;
+using System.Security;
 
 namespace com.hp.siam.models
 {
@@ -37,7 +38,7 @@ namespace com.hp.siam.models
             }
             else
             {
-                return string.Format("subcode_info=\"{0}\" ", r.SubcodeInfo);
+                return string.Format("subcode_info=\"{0}\" ", SecurityElement.Escape(r.SubcodeInfo));
             }
         }
 
@@ -76,13 +77,13 @@ namespace com.hp.siam.models
                     // subcode, subcode_info and interpretAs attributes are omitted when unset.
                     sb.Append(
                         "<si:get_response_value " +
-                        " name=\"" + value.Name + "\"" +
+                        " name=\"" + SecurityElement.Escape(value.Name) + "\"" +
                         " code=\"" + value.Code + "\"" +
-                        " info=\"" + value.Info + "\" " +
+                        " info=\"" + SecurityElement.Escape(value.Info) + "\" " +
                         makeSubcodeString(value) +
                         makeSubcodeInfoString(value) +
-                        (value.InterpretAs == null ? "" : "interpretAs=\"" + value.InterpretAs + "\" ") +
-                        ">" + value.Value +
+                        (value.InterpretAs == null ? "" : "interpretAs=\"" + SecurityElement.Escape(value.InterpretAs) + "\" ") +
+                        ">" + SecurityElement.Escape(value.Value) +
                         "</si:get_response_value>\n");
                 }
                 sb.Append("</si:values>");

@@ -20,7 +20,7 @@ namespace com.hp.siam.models
         /// </summary>
         public bool Equals(SiamPutItemResponse other)
         {
-            return ((Name == other.Name) && (Code == other.Code) && (Info == other.Info) && (InterpretAs == other.InterpretAs));
+            return ((object)other != null) && ((Name == other.Name) && (Code == other.Code) && (Info == other.Info) && (InterpretAs == other.InterpretAs));
         }
 
         public override bool Equals(object obj)
@@ -33,10 +33,13 @@ namespace com.hp.siam.models
         // the same value for both
         public override int GetHashCode()
         {
-            // Null Info and InterpretAs are skipped. The subcode fields are left out to stay
+            // Null Name, Info and InterpretAs are skipped. The subcode fields are left out to stay
             // consistent with Equals.
             int hash = 17;
-            hash = hash * 23 + this.Name.GetHashCode();
+            if (null != this.Name)
+            {
+                hash = hash * 23 + this.Name.GetHashCode();
+            }
             hash = hash * 23 + this.Code.GetHashCode();
             if (null != this.Info)
             {

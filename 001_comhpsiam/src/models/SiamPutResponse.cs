@@ -3,6 +3,7 @@ using com.hp.siam.logging;
 using com.hp.siam.core;
 using System.Text;
 using System;
+using System.Security;
 
 namespace com.hp.siam.models
 {
@@ -119,7 +120,7 @@ namespace com.hp.siam.models
             }
             else
             {
-                return string.Format("subcode_info=\"{0}\" ", r.SubcodeInfo);
+                return string.Format("subcode_info=\"{0}\" ", SecurityElement.Escape(r.SubcodeInfo));
             }
         }
 
@@ -156,12 +157,12 @@ namespace com.hp.siam.models
                     // Put results are self-closing elements: attributes only, no value text.
                     sb.Append(
                         "<si:put_response_value " +
-                        " name=\"" + value.Name + "\"" +
+                        " name=\"" + SecurityElement.Escape(value.Name) + "\"" +
                         " code=\"" + value.Code + "\"" +
-                        " info=\"" + value.Info + "\" " +
+                        " info=\"" + SecurityElement.Escape(value.Info) + "\" " +
                         makeSubcodeString(value) +
                         makeSubcodeInfoString(value) +
-                        (value.InterpretAs == null ? "" : "interpretAs=\"" + value.InterpretAs + "\" ") +
+                        (value.InterpretAs == null ? "" : "interpretAs=\"" + SecurityElement.Escape(value.InterpretAs) + "\" ") +
                         "/>\n");
                 }
                 sb.Append("</si:values>");
