@@ -40,6 +40,11 @@ namespace IXVEVO.FirmwareInstaller.Tests
 
         static string Run(string program, string workingDirectory, params string[] args)
         {
+            return Run(0, program, workingDirectory, args);
+        }
+
+        static string Run(int exitCode, string program, string workingDirectory, params string[] args)
+        {
             var info = new ProcessStartInfo(program, string.Join(" ", args.Select(a => "\"" + a + "\""))) { WorkingDirectory = workingDirectory, UseShellExecute = false, RedirectStandardOutput = true };
             info.EnvironmentVariables["PATH"] = workingDirectory + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH");
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
@@ -47,17 +52,17 @@ namespace IXVEVO.FirmwareInstaller.Tests
             {
                 string output = process.StandardOutput.ReadToEnd().Replace("\r", "");
                 process.WaitForExit();
-                Assert.True(process.ExitCode == 0, program + " failed: " + output);
+                Assert.True(process.ExitCode == exitCode, program + " exited with " + process.ExitCode + ": " + output);
                 return output;
             }
         }
 
         /// <summary>Runs the installer the way the README does: from stubs/, with stubs/ on PATH.</summary>
-        string RunInstaller()
+        string RunInstaller(int exitCode = 0)
         {
             string stubs = Output;
             while (!Directory.Exists(Path.Combine(stubs, "stubs"))) stubs = Path.GetDirectoryName(stubs);
-            return Run("mono", Path.Combine(stubs, "stubs"), Path.Combine(Output, "IXVEVOFirmwareInstaller.exe"), package);
+            return Run(exitCode, "mono", Path.Combine(stubs, "stubs"), Path.Combine(Output, "IXVEVOFirmwareInstaller.exe"), package);
         }
 
         void WriteConfig(string upgradeCode)
@@ -121,6 +126,22 @@ namespace IXVEVO.FirmwareInstaller.Tests
             WriteConfig("not-a-guid");
             Assert.Contains("Upgrade code not-a-guid in HPFIConfig.xml is not a GUID", RunInstaller());
             Assert.Equal(before, File.ReadAllBytes(msis[0]));
+        }
+
+        [Fact]
+        public void AnInstallerThatCannotBeEditedStopsTheRunBeforeTheDllAndTheUnpacking()
+        {
+            WriteConfig(UpgradeCode);
+            File.WriteAllText(msis[1], "not an installer");
+            string dll = Path.Combine(package, "HPFIVersion.dll");
+            byte[] before = File.ReadAllBytes(dll);
+
+            string output = RunInstaller(1);
+
+            Assert.Matches(@"Unable to run WiRunSQL\.vbs on \S+HPFirmwareInstaller64\.msi\. Error Code: 1", output);
+            Assert.DoesNotContain("Done.", output);
+            Assert.Equal(before, File.ReadAllBytes(dll));
+            Assert.False(File.Exists(Path.Combine(package, "HPFirmwareInstaller.exe")));
         }
     }
 }

@@ -33,6 +33,7 @@ namespace IXVEVO.FirmwareInstaller
             catch (Exception e)
             {
                 Console.WriteLine("Invalid path passed. Exception: {0}", e.Message);
+                return;
             }
 
             // Both scripts are looked up in the working directory, not in the package path.
@@ -222,7 +223,14 @@ namespace IXVEVO.FirmwareInstaller
             // Each argument is wrapped in double quotes. The SQL itself only uses single quotes,
             // so it passes to the script as one argument.
             var cmd = $"\"{wiRunSqlPath}\" \"{msiPath}\" \"{sqlCmd}\"";
-            return RunProcess("cscript.exe", cmd);
+            var processResult = RunProcess("cscript.exe", cmd);
+            // A failed edit stops the run here, before the dll is stamped or anything is extracted.
+            if (processResult != 0)
+            {
+                Console.WriteLine("Unable to run {0} on {1}. Error Code: {2}", Path.GetFileName(wiRunSqlPath), msiPath, processResult);
+                Environment.Exit(processResult);
+            }
+            return processResult;
         }
 
         /// <summary>
@@ -248,7 +256,7 @@ namespace IXVEVO.FirmwareInstaller
             // written relative to that spot.
             byte[] pattern = { 0xbd, 0x04, 0xef, 0xfe }; // HEX PATTERN
             string[] ver_str = version.Split('.');
-            FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.ReadWrite);
+            using FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.ReadWrite);
 
             // Search for pattern in file
             do
