@@ -212,10 +212,10 @@ namespace com.hp.siam.Tests
         static SiamDirective Directive(string xml, SiamRequestDirectiveType type)
         {
             var doc = new XmlDocument();
-            doc.LoadXml(xml.Replace("<si:value", "<si:value xmlns:si='" + Constants.SIAM_NAMESPACE + "'").Replace("<si:method", "<si:method xmlns:si='" + Constants.SIAM_NAMESPACE + "'"));
+            doc.LoadXml(Doc("values", xml));
             var ns = new XmlNamespaceManager(doc.NameTable);
             ns.AddNamespace("si", Constants.SIAM_NAMESPACE);
-            return SiamDirective.Create(doc.DocumentElement, type, ns);
+            return SiamDirective.Create(doc.DocumentElement.FirstChild, type, ns);
         }
 
         [Fact]
