@@ -12,8 +12,8 @@ namespace com.hp.siam.attributes
         /// Must stay a compile-time constant because it is used as the default value of optional
         /// constructor parameters.
         /// </summary>
-        private const string _ndt = "<unknown>";
-        public static string NotSet { get { return _ndt; } }
+        private const string _notSet = "<unknown>";
+        public static string NotSet { get { return _notSet; } }
 
         /// <summary>
         /// Stays false unless the provider says otherwise, so a missing flag never claims rollback
@@ -43,11 +43,11 @@ namespace com.hp.siam.attributes
         /// </summary>
         public string Version { get { return _version; } set { _version = value; } }
 
-        private string _iD;
+        private string _id;
         /// <summary>
         /// ID of the provider, passed to the constructor
         /// </summary>
-        public string ID { get { return _iD; } set { _iD = value; } }
+        public string ID { get { return _id; } set { _id = value; } }
 
         private string _correlationID;
         /// <summary>
@@ -64,14 +64,14 @@ namespace com.hp.siam.attributes
         /// <param name="ID">ID of the provider</param>
         /// <param name="Publisher">Publisher of the provider, or &lt;unknown&gt;</param>
         /// <param name="SupportsRollback">Whether the provider supports rollback when it fails</param>
-        public SiamProviderAttribute(string CorrelationID = _ndt, string Version = _ndt, string ID = _ndt, string Description = _ndt, string Publisher = _ndt, bool SupportsRollback = false)
+        public SiamProviderAttribute(string CorrelationID = _notSet, string Version = _notSet, string ID = _notSet, string Description = _notSet, string Publisher = _notSet, bool SupportsRollback = false)
         {
             // Every text defaults to NotSet, which is how SiamSingletonService finds a missing
             // CorrelationID, Version or ID.
             _version = Version;
             _description = Description;
             _publisher = Publisher;
-            _iD = ID;
+            _id = ID;
             _supportsRollback = SupportsRollback;
             _correlationID = CorrelationID;
         }
@@ -79,13 +79,13 @@ namespace com.hp.siam.attributes
         /// <summary>
         /// Internal function to get an instance of the attribute and expose it as a convenience method to the Manager
         /// </summary>
-        internal static SiamProviderAttribute toObject(Type C)
+        internal static SiamProviderAttribute toObject(Type type)
         {
             SiamProviderAttribute ret;
             Type attrType = typeof(SiamProviderAttribute);
             // GetCustomAttributes also looks at base classes, so a provider can inherit this
             // descriptor from its parent type.
-            object[] attrs = (System.Attribute.GetCustomAttributes(C, attrType));
+            object[] attrs = System.Attribute.GetCustomAttributes(type, attrType);
             // AttributeUsage does not allow the attribute more than once on a class, so taking the
             // first match loses nothing.
             if (attrs.Length > 0)
