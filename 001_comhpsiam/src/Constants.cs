@@ -12,7 +12,7 @@ namespace com.hp.siam
         public const string PRIVATE_METHOD_SET_MACHINE_POLICY = "@set-machine-group-policy";
 
         /// <summary>
-        /// The format slot takes one value, e.g. {0} = "State" gives SOFTWARE\HP\SIAM\SCCM\State.
+        /// The format slot takes the provider's CorrelationID; the key holds its Managed state value.
         /// </summary>
         public const string REGISTRY_KEY_PATTERN_STATE = @"SOFTWARE\HP\SIAM\SCCM\{0}";
     }

@@ -104,7 +104,7 @@ namespace com.hp.siam
                 // read failure looks the same as an unset mode.
                 try
                 {
-                    string key = string.Format("SOFTWARE\\HP\\SIAM\\SCCM\\{0}", CorrelationID);
+                    string key = string.Format(Constants.REGISTRY_KEY_PATTERN_STATE, CorrelationID);
 
                     return Helpers.getRegistryValue(key, "Managed", 0);
                 }
@@ -209,7 +209,7 @@ namespace com.hp.siam
                 {
                     logger.verbose("No vendor GetMethodCalled handler registered, and request contained vendor directives");
                     xmlResponse = "";
-                    return 100;
+                    return (int)DocumentDispositionCode.FailedRequestNotHandled;
                 }
 
                 if (e.Response == null)
@@ -221,7 +221,7 @@ namespace com.hp.siam
                     // With internal directives still to answer, a null Response is carried on and
                     // replaced by an empty document in evaluatePrivateDirectives. The reply then
                     // holds only internal items.
-                    if (internalDirectives.Count == 0) return 100;
+                    if (internalDirectives.Count == 0) return (int)DocumentDispositionCode.FailedRequestNotHandled;
                 }
 
                 responseDocument = e.Response;
@@ -283,7 +283,7 @@ namespace com.hp.siam
                 {
                     logger.verbose("No vendor PutMethodCalled handler registered");
                     xmlResponse = "";
-                    return 100;
+                    return (int)DocumentDispositionCode.FailedRequestNotHandled;
                 }
 
                 if (e.Response == null)
@@ -291,7 +291,7 @@ namespace com.hp.siam
                     logger.verbose("Vendor PUT method handler provided a null response");
                     xmlResponse = "";
 
-                    if (internalDirectives.Count == 0) return 100;
+                    if (internalDirectives.Count == 0) return (int)DocumentDispositionCode.FailedRequestNotHandled;
                 }
                 
                 responseDocument = e.Response;
@@ -351,7 +351,7 @@ namespace com.hp.siam
                 {
                     logger.verbose("No vendor ExecMethodCalled handler registered");
                     xmlResponse = "";
-                    return 100;
+                    return (int)DocumentDispositionCode.FailedRequestNotHandled;
                 }
 
                 if (e.Response == null)
@@ -359,7 +359,7 @@ namespace com.hp.siam
                     logger.verbose("Vendor EXEC method handler provided a null response");
                     xmlResponse = "";
 
-                    if (internalDirectives.Count == 0) return 100;
+                    if (internalDirectives.Count == 0) return (int)DocumentDispositionCode.FailedRequestNotHandled;
                 }
 
                 responseDocument = e.Response;
@@ -417,8 +417,6 @@ namespace com.hp.siam
 
                 logger.verbose("Evaluating private get directive '{0}'", d.Name);
 
-                string name = d.Name;
-
                 // The first character of the name is dropped before lookup, so "@ID" is looked up
                 // as "ID". An empty name makes Remove throw.
                 itr.Code = (int)getInternalValue(d.Name.Remove(0, 1), out val);
@@ -444,7 +442,6 @@ namespace com.hp.siam
 
                 SiamPutItemResponse itr;
 
-                string name = p.Name;
                 logger.verbose("Unsupported internal property (ignoring): " + p.Name);
 
                 itr = new SiamPutItemResponse();
@@ -467,13 +464,13 @@ namespace com.hp.siam
                 // FailedItemNotKnown. Each directive adds one reply item, in request order.
                 switch (d.Method)
                 {
-                    case "@enter-managed-mode":
+                    case Constants.PRIVATE_METHOD_ENTER_MANAGED_STATE:
                         responseDocument.responses.Add(toggleManagedMode(d, true, parser));
                         break;
-                    case "@exit-managed-mode":
+                    case Constants.PRIVATE_METHOD_EXIT_MANAGED_STATE:
                         responseDocument.responses.Add(toggleManagedMode(d, false, parser));
                         break;
-                    case "@set-machine-group-policy":
+                    case Constants.PRIVATE_METHOD_SET_MACHINE_POLICY:
                         responseDocument.responses.Add(setMachineGroupPolicy(d, parser));
                         break;
                     default:
@@ -513,14 +510,14 @@ namespace com.hp.siam
                 {
                     logger.error("Vendor put handler caused exception during GPO apply: " + e.Message);
                     methodItemOut.Info = "Succeeded, but vendor threw exception in handler";
-                    methodItemOut.Code = 0;
+                    methodItemOut.Code = (int)ItemDispositionCode.Success;
                 }
             }
             else
             {
                 logger.error("Vendor has not hooked handler for put document, to handle gpo apply");
                 methodItemOut.Info = "Succeeded, no vendor handler";
-                methodItemOut.Code = 0;
+                methodItemOut.Code = (int)ItemDispositionCode.Success;
             }
 
             logger.tracein("Done with set-machine-group-policy");
@@ -535,7 +532,7 @@ namespace com.hp.siam
         /// </summary>
         private static SiamExecResponseMethodItem toggleManagedMode(SiamExec cmd, bool on, DocumentParser parser)
         {
-            string key = string.Format("SOFTWARE\\HP\\SIAM\\SCCM\\{0}", _attributes.CorrelationID);
+            string key = string.Format(Constants.REGISTRY_KEY_PATTERN_STATE, _attributes.CorrelationID);
             int state = Helpers.getRegistryValue(key, "Managed", 0);
             Helpers.setRegistryValue(key, "Managed", on ? state | (int)FunctionalState.Managed : state & ~(int)FunctionalState.Managed);
 
@@ -558,14 +555,14 @@ namespace com.hp.siam
                 {
                     logger.error("Vendor {0} handler caused exception: {1}", on ? "OnEnterManagedMode" : "OnExitManagedMode", e.Message);
                     methodItemOut.Info = "Succeeded, but vendor threw exception in handler";
-                    methodItemOut.Code = 0;
+                    methodItemOut.Code = (int)ItemDispositionCode.Success;
                 }
             }
             else
             {
                 logger.error("Vendor has not hooked handler for {0}", on ? "OnEnterManagedMode" : "OnExitManagedMode");
                 methodItemOut.Info = "Succeeded, no vendor handler";
-                methodItemOut.Code = 0;
+                methodItemOut.Code = (int)ItemDispositionCode.Success;
             }
 
             return methodItemOut;
