@@ -152,18 +152,13 @@ namespace com.hp.siam.models
                         {
                             foreach (XmlNode paramNode in paramNodes)
                             {
-                                bool valid = true;
-
                                 var p = new SiamExecParameter();
                                 p.Name = paramNode.Attributes["name"].Value;
 
                                 if (paramNode.Attributes["interpretAs"] != null)
                                     p.InterpretAs = paramNode.Attributes["interpretAs"].Value;
-                                if (valid)
-                                {
-                                    p.Value = paramNode.InnerText;
-                                    execDirective.Parameters.Add(p);
-                                }
+                                p.Value = paramNode.InnerText;
+                                execDirective.Parameters.Add(p);
                             }
                         }
                         

@@ -111,12 +111,12 @@ namespace com.hp.siam.models
         public override bool Equals(SiamDirective other)
         {
             // If parameter is null, return false. 
-            var SiamGetResponseRhs = other as SiamGetResponse;
-            if ((object)SiamGetResponseRhs == null)
+            var rhs = other as SiamGetResponse;
+            if ((object)rhs == null)
             {
                 return false;
             }
-            if (Object.ReferenceEquals(SiamGetResponseRhs.responses, this.responses))
+            if (Object.ReferenceEquals(rhs.responses, this.responses))
             {
                 return true;
             }
