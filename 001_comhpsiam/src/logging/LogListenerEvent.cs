@@ -107,23 +107,23 @@ namespace com.hp.siam.logging
                 using (RegistryKey keyPolicySubkey = Registry.LocalMachine.OpenSubKey("Software\\Policies\\HP\\" + sPolicySubkeyName))
                 if (keyPolicySubkey != null)
                 {
-                    Object oLogLevelValue = null;
-                    oLogLevelValue = keyPolicySubkey.GetValue(sLogSizePolicyName);
-                    Type type = oLogLevelValue.GetType();
-                    if ((oLogLevelValue != null) && (type == typeof(Int32)))
+                    Object oLogSizeValue = null;
+                    oLogSizeValue = keyPolicySubkey.GetValue(sLogSizePolicyName);
+                    Type type = oLogSizeValue.GetType();
+                    if ((oLogSizeValue != null) && (type == typeof(Int32)))
                     {
-                        int iLogLevelValue = (int)oLogLevelValue;
-                        if (iLogLevelValue == 0)
+                        int iLogSize = (int)oLogSizeValue;
+                        if (iLogSize == 0)
                         {
-                            iLogLevelValue = MAX_MAX_EVENT_LOG_SIZE;
+                            iLogSize = MAX_MAX_EVENT_LOG_SIZE;
                         }
                         else
                         {
                             // MaximumKilobytes should be a multiple of 64
-                            iLogLevelValue = (iLogLevelValue / 64) * 64;
+                            iLogSize = (iLogSize / 64) * 64;
                         }
 
-                        if ((iLogLevelValue >= 64) && (iLogLevelValue <= MAX_MAX_EVENT_LOG_SIZE))
+                        if ((iLogSize >= 64) && (iLogSize <= MAX_MAX_EVENT_LOG_SIZE))
                         {
                             // Finds the log the source is registered to on the local machine. If
                             // it finds none, the size is left unchanged.
@@ -136,7 +136,7 @@ namespace com.hp.siam.logging
                                     objEventLog = new System.Diagnostics.EventLog(sLogName);
                                     if (objEventLog != null)
                                     {
-                                        objEventLog.MaximumKilobytes = iLogLevelValue;
+                                        objEventLog.MaximumKilobytes = iLogSize;
                                     }
                                 }
                                 finally
