@@ -1,8 +1,4 @@
 using System.Management.Instrumentation;
-using System.Net.Security;
-using System.Xml.Serialization;
-using System.Xml.Schema;
-using com.hp.siam.core;
 
 namespace com.hp.siam.core
 {
