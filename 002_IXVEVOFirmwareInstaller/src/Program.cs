@@ -218,16 +218,16 @@ namespace IXVEVO.FirmwareInstaller
             return proc.ExitCode;
         }
 
-        static int RunMsiSql(string wiRunSqlPath, string msiPath, string sqlCmd)
+        static int RunMsiSql(string scriptPath, string msiPath, string scriptArgs)
         {
             // Each argument is wrapped in double quotes. The SQL itself only uses single quotes,
             // so it passes to the script as one argument.
-            var cmd = $"\"{wiRunSqlPath}\" \"{msiPath}\" \"{sqlCmd}\"";
+            var cmd = $"\"{scriptPath}\" \"{msiPath}\" \"{scriptArgs}\"";
             var processResult = RunProcess("cscript.exe", cmd);
             // A failed edit stops the run here, before the dll is stamped or anything is extracted.
             if (processResult != 0)
             {
-                Console.WriteLine("Unable to run {0} on {1}. Error Code: {2}", Path.GetFileName(wiRunSqlPath), msiPath, processResult);
+                Console.WriteLine("Unable to run {0} on {1}. Error Code: {2}", Path.GetFileName(scriptPath), msiPath, processResult);
                 Environment.Exit(processResult);
             }
             return processResult;
